@@ -10,12 +10,12 @@ namespace SyviMex
         public const int FormWidth = 600;
         private const int FormHeight = 90;
 
-        public Label StatusControl { get; } = new Label { Location = new Point(16, 14), Size = new Size(520, 28), ForeColor = Color.White };
-        public Label VersionControl { get; } = new Label { Location = new Point(16, 66), Size = new Size(200, 18), ForeColor = Color.Gray };
-        public ProgressBar ProgressControl { get; } = new ProgressBar { Location = new Point(16, 44), Size = new Size(568, 16), Minimum = 0, Maximum = 100 };
+        public Label StatusControl { get; } = new Label { Bounds = new Rectangle(16, 14, 520, 28), ForeColor = Color.White };
+        public Label VersionControl { get; } = new Label { Bounds = new Rectangle(16, 66, 200, 18), ForeColor = Color.Gray };
+        public ProgressBar ProgressControl { get; } = new ProgressBar { Bounds = new Rectangle(16, 44, 568, 16), Maximum = 100 };
         //Falta la animación del loader: queda un espacio en blanco
-        public PictureBox LoaderControl { get; } = new PictureBox { Location = new Point(548, 12), Size = new Size(32, 32) };
-        public Button ExitControl { get; } = new Button { Location = new Point(548, 12), Size = new Size(36, 32), Text = "X", ForeColor = Color.White, FlatStyle = FlatStyle.Flat };
+        public PictureBox LoaderControl { get; } = new PictureBox { Bounds = new Rectangle(548, 12, 32, 32) };
+        public Button ExitControl { get; } = new Button { Bounds = new Rectangle(548, 12, 36, 32), Text = "X", ForeColor = Color.White, FlatStyle = FlatStyle.Flat };
         #endregion
 
         public Layer(int left, int bottom)

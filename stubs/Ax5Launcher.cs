@@ -1,6 +1,4 @@
-// Stand-in for the launcher the agent starts (Launcher/Ax5Launcher.exe /noupdate): it only records that it
-// was started, and with which arguments, in launcher-runs.log beside its own folder, which the agent hashes.
-// Build: mcs -out:FOLDER/Ax5Launcher.exe stubs/Ax5Launcher.cs
+// Stand-in for Launcher/Ax5Launcher.exe: records its start and arguments in launcher-runs.log beside its folder.
 using System;
 using System.IO;
 

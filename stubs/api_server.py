@@ -1,18 +1,11 @@
 #!/usr/bin/env python3
-"""Stand-in for the hosts the agent talks to: the connection check, the launcher API and its payload host.
-
-Usage: api_server.py PORT LAUNCHER_FOLDER
-Listens on 127.0.0.1:PORT; the agent reaches it as its proxy (http_proxy=http://127.0.0.1:PORT), so the
-request line holds the whole URL. It answers 204 to /generate_204; /api/versions with the hash of the
-folder's files (the algorithm of Utilities.ComputeFolderHash); /api/payloads with the payload's URL; that
-payload, a zip of the folder's files, made anew on each request; 404 to anything else, and to the API and
-payload while the folder does not exist.
-"""
+"""Stand-in for the connection check, the launcher API and its payload host, reached as the agent's proxy.
+Usage: api_server.py PORT LAUNCHER_FOLDER (served as it is at each request; 404 while it is missing)."""
 import hashlib, io, json, os, sys, zipfile
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import urlsplit
 
-FOLDER = sys.argv[2] if len(sys.argv) > 2 else "."
+FOLDER = sys.argv[2]
 PAYLOAD = "/payloads/launcher.zip"
 
 

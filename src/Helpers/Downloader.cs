@@ -7,15 +7,10 @@ namespace Ax5Helpers
 {
     public delegate void DownloadProgressHandler(object sender, long position, long total, string status);
 
-    /// <summary>
-    /// Descarga un archivo a la carpeta de trabajo (como .part) y lo mueve a la carpeta de destino al terminar.
-    /// </summary>
+    //Descarga a la carpeta de trabajo (.part) y mueve el archivo a la carpeta de destino al terminar
     public class Downloader
     {
-        #region VARIABLES
-
         private readonly string _workspace;
-        #endregion
 
         public int ProgressTrigger { get; set; }
         public int BufferLength { get; set; }

@@ -2,9 +2,7 @@ using System.Drawing;
 
 namespace Ax5Helpers
 {
-    /// <summary>
-    /// Los archivos de las fuentes no se incluyen: con la familia instalada se usa, si no el sistema toma su fuente por omisión.
-    /// </summary>
+    //Sin los archivos de las fuentes: si la familia no está instalada, el sistema usa su fuente por omisión
     public static class FontHelp
     {
         public static Font GetRaleway(float size) => new Font("Raleway", size);

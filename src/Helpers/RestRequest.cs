@@ -19,10 +19,7 @@ namespace Ax5Helpers
     {
         private readonly string _body;
 
-        public RestResponse(string body)
-        {
-            _body = body;
-        }
+        public RestResponse(string body) => _body = body;
 
         public string Body() => _body;
     }

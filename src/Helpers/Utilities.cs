@@ -27,10 +27,7 @@ namespace Ax5Helpers
                 action();
         }
 
-        /// <summary>
-        /// Digest SHA-256 en hexadecimal de la carpeta: por cada archivo, en orden ordinal de su ruta relativa
-        /// (separada con '/'), la línea de la ruta y la línea del SHA-256 de su contenido.
-        /// </summary>
+        //SHA-256 de las líneas "ruta relativa" y "SHA-256 del archivo", en orden ordinal de ruta
         public static Task<string> ComputeFolderHash(string folder) => Task.Run(() =>
         {
             LogHelp.Debug("ComputeFolderHash()");

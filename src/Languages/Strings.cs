@@ -5,8 +5,6 @@ namespace SyviMex.Languages
 {
     public class Strings
     {
-        #region VARIABLES
-
         private static readonly Dictionary<string, string> Spanish = new Dictionary<string, string>
         {
             { "errorGrave", "Ocurrió un error grave, el agente se cerrará." },
@@ -40,7 +38,6 @@ namespace SyviMex.Languages
             { "instalandoLauncher", "Installing launcher..." },
             { "inicandoApp", "Starting application..." }
         };
-        #endregion
 
         public Dictionary<string, string> Lang { get; }
 

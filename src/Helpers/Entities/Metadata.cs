@@ -6,7 +6,6 @@ namespace Ax5Helpers.Entities
         public MetadataPayloads Payloads { get; set; }
     }
 
-    /// <summary>Respuesta de /api/versions: { "launcher": { "hash": "..." } }</summary>
     public class MetadataVersions
     {
         public MetadataVersion Launcher { get; set; }
@@ -17,7 +16,6 @@ namespace Ax5Helpers.Entities
         public string Hash { get; set; }
     }
 
-    /// <summary>Respuesta de /api/payloads: { "launcher": "url del zip" }</summary>
     public class MetadataPayloads
     {
         public string Launcher { get; set; }
