@@ -25,6 +25,7 @@ namespace SyviMex
         private Dictionary<string, Font> _fonts;
         private Metadata _metadata;
         private Strings langStrings;
+        private System.Threading.Timer _timer;
         #endregion
 
         public BusinessLogic()
@@ -141,6 +142,8 @@ namespace SyviMex
                     var payload = await DownloadLauncher(url);
                     Info(langStrings.Lang["descargaFinalizada"], true);
                     await DeployLauncher(payload);
+                    if (!(await Utilities.ComputeFolderHash(launcherDir)).Equals(metadata.Versions.Launcher.Hash, StringComparison.InvariantCultureIgnoreCase))
+                        throw new InvalidDataException("Hash del launcher descargado");
                 }
 
                 return true;
@@ -216,7 +219,7 @@ namespace SyviMex
             LogHelp.Debug("RunLauncher()");
             Info(langStrings.Lang["inicandoApp"]);
 
-            new System.Threading.Timer(s =>
+            _timer = new System.Threading.Timer(s =>
             {
                 var launcherAssembly = Path.Combine(Utilities.GetApplicationRootPath(), "Launcher", "Ax5Launcher.exe");
                 Process.Start(launcherAssembly, "/noupdate");

@@ -11,7 +11,6 @@ namespace SyviMex
             FormBorderStyle = FormBorderStyle.None;
             BackColor = Color.FromArgb(24, 26, 32);
             Size = new Size(Layer.FormWidth, 360);
-            //La posición queda fijada antes de Show, Layer se coloca a partir de ella
             StartPosition = FormStartPosition.Manual;
             var screen = Screen.PrimaryScreen.WorkingArea;
             Location = new Point(screen.Left + (screen.Width - Width) / 2, screen.Top + (screen.Height - Height) / 2);

@@ -111,11 +111,14 @@ public class AgentTests : IDisposable
     [InlineData("no connection", @"\[ERROR\] Sin conexión a internet")]
     [InlineData("api failing", @"RetrieveMetadata\(\)\r?\n.*MakeRequest\(\)\r?\n.*\[ERROR\] Error grave")]
     [InlineData("payload failing", @"DownloadLauncher\(\)\r?\n.*\[ERROR\] Error grave")]
+    [InlineData("payload not matching its hash", @"\\ComputeFolderHash\r?\n.*\[ERROR\] Error grave")]
     public void ErrorsLeaveTheAgentOpenWithTheirMessageLogged(string fault, string logged)
     {
         var port = fault == "no connection" ? FreePort() : Serve(fault != "api failing");
         if (fault == "payload failing")
             File.WriteAllText(Path.Combine(AgentDir, "Download"), "a file where the download folder goes");
+        if (fault.StartsWith("payload not"))
+            Run("ln", $"-s /proc/uptime {Served}").WaitForExit();
         var agent = StartAgent(port);
         Until(() => File.Exists(LogPath) && Regex.IsMatch(File.ReadAllText(LogPath), logged));
         Thread.Sleep(2000);

@@ -7,7 +7,6 @@ namespace Ax5Helpers
 {
     public delegate void DownloadProgressHandler(object sender, long position, long total, string status);
 
-    //Descarga a la carpeta de trabajo (.part) y mueve el archivo a la carpeta de destino al terminar
     public class Downloader
     {
         private readonly string _workspace;
