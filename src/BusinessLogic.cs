@@ -42,7 +42,7 @@ namespace SyviMex
                 ParseCommandlineArguments();
 
                 ShowUI();
-                DoMagic();
+                UpdateAndRunLauncher();
             }
             catch (Exception ex)
             {
@@ -54,9 +54,9 @@ namespace SyviMex
             LogHelp.Debug("\\BusinessLogic.Constructor");
         }
 
-        private async void DoMagic()
+        private async void UpdateAndRunLauncher()
         {
-            LogHelp.Debug("DoMagic()");
+            LogHelp.Debug("UpdateAndRunLauncher()");
             //Genera una tarea async y espera hasta que termine antes de continuar
             var connected = await VerifyConnection();
             if (!connected) return;
@@ -67,7 +67,7 @@ namespace SyviMex
             var launcherState = await VerifyLauncher(_metadata);
             if (!launcherState) return;
             RunLauncher();
-            LogHelp.Debug("\\DoMagic");
+            LogHelp.Debug("\\UpdateAndRunLauncher");
         }
 
         private async Task<bool> VerifyConnection()
