@@ -138,8 +138,7 @@ namespace SyviMex
 
                 if (!isUpToDate)
                 {
-                    var url = metadata.Payloads.Launcher;
-                    var payload = await DownloadLauncher(url);
+                    var payload = await DownloadLauncher(metadata.Payloads.Launcher);
                     Info(langStrings.Lang["descargaFinalizada"], true);
                     await DeployLauncher(payload);
                     if (!(await Utilities.ComputeFolderHash(launcherDir)).Equals(metadata.Versions.Launcher.Hash, StringComparison.InvariantCultureIgnoreCase))
@@ -168,7 +167,7 @@ namespace SyviMex
             }
             void DoProgress(object s, long position, long total, string status)
             {
-                var percent = Convert.ToInt32(Math.Round((position * 100d / total), 0));
+                var percent = Convert.ToInt32(Math.Round(position * 100d / total, 0));
                 var appendix = Utilities.IsNull(status) ? string.Empty : $" ({status})";
                 Progress(langStrings.Lang["progressDescargandoDatos"] + $" {percent}%{appendix}", percent);
             }
@@ -250,12 +249,11 @@ namespace SyviMex
             if (processes == null || processes.Count() == 0)
             {
                 processes = new List<Process>();
-                var machineProcesses = Process.GetProcesses();
-                foreach (var p in machineProcesses)
+                foreach (var p in Process.GetProcesses())
                 {
                     try
                     {
-                        var name = (p?.MainModule?.FileVersionInfo?.OriginalFilename);
+                        var name = p?.MainModule?.FileVersionInfo?.OriginalFilename;
                         if (name.Equals("Ax5Installer.exe"))
                             processes.Add(p);
                     }
